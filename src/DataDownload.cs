@@ -111,7 +111,7 @@ namespace lorrevia.com.LB4.Common
             if (l_S3ResultInfo.HttpStatus != HttpStatusCode.OK) { throw new TransportException(AWSRestException.GetExceptionMessage(l_S3ResultInfo)); }
 
             // データ復号
-            return DataTransportBase.Piece.Decode(inDataName, this.BaseKey, l_S3ResultInfo.Content);
+            return Piece.Decode(inDataName, this.BaseKey, l_S3ResultInfo.Content);
         }
 
         /// <summary>
