@@ -37,9 +37,6 @@ namespace lorrevia.com.AWS.Common
             l_AmazonS3Config.RegionEndpoint = RegionEndpoint.GetBySystemName(inSystemName);
             l_AmazonS3Config.ForcePathStyle = inForcePathStyle;
             l_AmazonS3Config.Timeout = TimeSpan.FromMilliseconds(inTimeoutMilliseconds);
-            // Checksums only where S3 requires them: a Put then carries the plain body.
-            l_AmazonS3Config.RequestChecksumCalculation = RequestChecksumCalculation.WHEN_REQUIRED;
-            l_AmazonS3Config.ResponseChecksumValidation = ResponseChecksumValidation.WHEN_REQUIRED;
             m_AmazonS3Client = new AmazonS3Client(new BasicAWSCredentials(inAccessKey, inSecretAccessKey), l_AmazonS3Config);
         }
 
