@@ -117,7 +117,8 @@ namespace lorrevia.com.LB4.Common
         /// <summary>
         /// Pieces arrive from worker threads in any order but must reach the file in piece-number
         /// order. A piece that is next is written at once; any other piece is parked in a free
-        /// slot, and when no slot is free the thread sleeps 100 ms and retries.
+        /// slot, and when no slot is free the thread sleeps 100 ms and retries until a stop or cancel
+        /// request, for example after the worker holding the next piece has failed.
         /// </summary>
         internal override void S3After(WorkerInstance inWorkerInstance, byte[] inBinary)
         {
@@ -147,7 +148,9 @@ namespace lorrevia.com.LB4.Common
 
                 // Sleeping outside the lock lets the thread that holds the next piece take the
                 // lock and free slots. For example, with 4 slots holding pieces 1 to 4, the thread
-                // with piece 5 waits until piece 0 is written and slots empty.
+                // with piece 5 waits until piece 0 is written and slots empty, or until a stop or
+                // cancel request ends the wait.
+                if (this.CancelOrStopRequest) { break; }
                 Thread.Sleep(100);   // 要素の空きスロット待ち
             }
         }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 
 using lorrevia.com.AWS.Common;
 using lorrevia.com.Bridge.Common;
@@ -88,6 +89,27 @@ namespace lorrevia.com.LB4.Common.Tests
             }
 
             Assert.Equal(File.ReadAllBytes(l_FileInfo.FullName), File.ReadAllBytes(l_Output.FullName));
+        }
+
+        [Fact]
+        public async Task Download_WhenNextPieceFailsWithEverySlotTaken_ThrowsInsteadOfHanging()
+        {
+            // Piece 0 is missing: its worker fails after the retries, while the two other threads
+            // park pieces 1 to 3 in the three slots and wait with piece 4.
+            string l_ID1 = GUID.GetGUID();
+            string l_BaseKey = GUID.GetGUID();
+            using (S3Client l_S3Client = new S3Client(c_AccessKey, c_AccessKey, c_SystemName, false, 60000))
+            {
+                for (int i = 1; i < 5; i++) { l_S3Client.Put(s_BucketName, "/Stall_" + l_ID1 + "_Owner_00000" + i, Piece.Encode(l_BaseKey, new byte[] { (byte)i })); }
+            }
+
+            using (DataDownload l_DataDownload = new DataDownload(new CancelControllerSimple(), c_AccessKey, c_AccessKey, c_SystemName, s_BucketName))
+            {
+                l_DataDownload.Ready("Owner", "Stall", l_ID1, "Stall", 24, 1, l_BaseKey, 5 * c_MB, new FileInfo(Path.GetTempFileName()));
+                Task l_Transport = Task.Run(l_DataDownload.Transport);
+                Assert.Same(l_Transport, await Task.WhenAny(l_Transport, Task.Delay(30000)));
+                await Assert.ThrowsAsync<LB4S3ControlException>(() => l_Transport);
+            }
         }
 
         [Fact]
