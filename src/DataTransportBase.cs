@@ -147,10 +147,9 @@ namespace lorrevia.com.LB4.Common
             // Example: 5 MB gives 5242880 bytes; a 12 MB file then needs 3 pieces, the last one 2
             // MB.
             this.PieceSize = this.PieceSizeMB * 1024 * 1024;
-            long fileSize = this.PieceSize;
-            long total = this.FileSize / fileSize;      // 分割できるピースの数
+            long total = this.FileSize / this.PieceSize;      // 分割できるピースの数
 
-            if((fileSize * total) != this.FileSize)     // 割り切れない場合
+            if((this.PieceSize * total) != this.FileSize)     // 割り切れない場合
             {
                 // ピースの端数の分も必要
                 ++total;
@@ -167,8 +166,8 @@ namespace lorrevia.com.LB4.Common
             // The bandwidth is divided by 8 to turn bits into bytes, then by the piece size; e.g.
             // 400 / 8 = 50, and 50 / 5 gives 10 threads, since each thread moves about one piece
             // per second.
-            int mbps = inMaximumBandwidth / 8;
-            this.WorkerThreadCount = mbps / inPieceSizeMB;
+            int megaBytesPerSecond = inMaximumBandwidth / 8;
+            this.WorkerThreadCount = megaBytesPerSecond / inPieceSizeMB;
             if (this.WorkerThreadCount < 1)
             {
                 this.WorkerThreadCount = 1;
