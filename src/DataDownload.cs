@@ -76,7 +76,7 @@ namespace lorrevia.com.LB4.Common
             m_WritePieceNumber = 0;
 
             // 書込準備
-            using (BinaryWriter inBinaryWriter = m_BinaryWriter = new BinaryWriter(FileInfo.FullName, FileShare.ReadWrite, FileMode.Create))
+            using (m_BinaryWriter = new BinaryWriter(FileInfo.FullName, FileShare.ReadWrite, FileMode.Create))
             {
                 // バイナリ受信
                 base.Transport();
