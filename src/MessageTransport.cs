@@ -61,7 +61,7 @@ namespace lorrevia.com.LB4.Common
             }
 
             int index = 0;
-            using (LB4S3Control inS3Control = new LB4S3Control(this.AccessKey, this.SecretAccessKey, this.SystemName))
+            using (LB4S3Control s3Control = new LB4S3Control(this.AccessKey, this.SecretAccessKey, this.SystemName))
             {
                 for (int p = 0; p < maxP; ++p)
                 {
@@ -71,7 +71,7 @@ namespace lorrevia.com.LB4.Common
                         length = this.PieceStringSize;
                     }
                     byte[] piece = ConvertMethod.String2UnicodeByte(inMessage.Substring(index, length));
-                    inS3Control.CallAPI_RetryControl(this.doWriteS3, this.OwnerID, this.OwnerCD, this.TaskInstanceID, this.MessageID, p, piece);
+                    s3Control.CallAPI_RetryControl(this.doWriteS3, this.OwnerID, this.OwnerCD, this.TaskInstanceID, this.MessageID, p, piece);
                     index += length;
                 }
             }
@@ -98,13 +98,13 @@ namespace lorrevia.com.LB4.Common
 
             StringBuilder outMessage = new StringBuilder();
             int index = 0;
-            using (LB4S3Control inS3Control = new LB4S3Control(this.AccessKey, this.SecretAccessKey, this.SystemName))
+            using (LB4S3Control s3Control = new LB4S3Control(this.AccessKey, this.SecretAccessKey, this.SystemName))
             {
                 while (true)
                 {
                     // Pieces are read in order until one is not found, so missing pieces in the
                     // middle end the message early.
-                    byte[] piece = inS3Control.CallAPI_RetryControl(this.doReadS3, this.OwnerID, this.OwnerCD, this.TaskInstanceID, this.MessageID, index, null);
+                    byte[] piece = s3Control.CallAPI_RetryControl(this.doReadS3, this.OwnerID, this.OwnerCD, this.TaskInstanceID, this.MessageID, index, null);
                     if (piece == null)
                     {
                         break;
