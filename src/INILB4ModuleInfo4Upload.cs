@@ -128,8 +128,8 @@ namespace lorrevia.com.LB4.Common
                 {
                     this.ThrowError(c_ModuleEditionDate);
                 }
-                UTCDateTime now;
-                if (UTCDateTime.TryParse(this.m_ModuleEditionDate, out now) == false)
+                UTCDateTime editionDate;
+                if (UTCDateTime.TryParse(this.m_ModuleEditionDate, out editionDate) == false)
                 {
                     this.ThrowError(c_ModuleEditionDate);
                 }
